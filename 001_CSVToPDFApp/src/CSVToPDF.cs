@@ -437,7 +437,7 @@ namespace CSVToPDFApp
 
             // With Source C:\in and file C:\in\a\b.csv, this gives Target\a\b.csv, whose directory
             // below is Target\a.
-            file_path = Path.Combine(dest_path, filepath.Replace(Source + "\\", ""));
+            file_path = Path.Combine(dest_path, filepath.Replace(Source + Path.DirectorySeparatorChar, ""));
             // In single-file mode the file is Source itself, so the output goes directly into
             // Target.
             if (Source == filepath)

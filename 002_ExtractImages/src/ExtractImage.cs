@@ -329,7 +329,7 @@ namespace ExtractImages
             TargetFileName = Path.GetFileNameWithoutExtension(filepath);
 
             //Target File Path
-            string TargetFilePath = Path.Combine(TargetFolder, filepath.Replace(Source+"\\", ""));
+            string TargetFilePath = Path.Combine(TargetFolder, filepath.Replace(Source + Path.DirectorySeparatorChar, ""));
             if (Source == filepath) TargetFilePath = TargetFolder;
 
             //Target Folder Path            

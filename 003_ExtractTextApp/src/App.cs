@@ -280,7 +280,7 @@ namespace ExtractTextApp
             // "C:\in", Target "C:\out" and file "C:\in\sub\a.pdf", the folder becomes
             // "C:\out\sub". For a single file, Source equals the path and the folder is Target
             // itself.
-            string tmp = Path.Combine(tmpTarget, filepath.Replace(Source + "\\", ""));
+            string tmp = Path.Combine(tmpTarget, filepath.Replace(Source + Path.DirectorySeparatorChar, ""));
             if (Source == filepath) tmp = tmpTarget;
 
             string dirname = string.Empty;

@@ -332,7 +332,7 @@ namespace ImageToPdf
 
             // Mirrors the file's path relative to Source under the target folder. For example,
             // Source "C:\in", file "C:\in\a\b.png" and Target "D:\out" give "D:\out\a\b.png".
-            string NewOutputDir = Path.Combine(targetdirectory, filepath.Replace(Source + "\\", ""));
+            string NewOutputDir = Path.Combine(targetdirectory, filepath.Replace(Source + Path.DirectorySeparatorChar, ""));
             // The source itself has no relative part, so it maps straight to the target root.
             if (Source == filepath)
                 NewOutputDir = targetdirectory;

@@ -230,7 +230,7 @@ namespace MergePDFApp
             {
                 // Example: subfolder C:\in\a\b becomes prefix C:\out\a\b and file
                 // C:\out\a\b\b.pdf, so the tree layout is mirrored under Target.
-                string prefix = Path.Combine(Target, filepath.Replace(Source + "\\", String.Empty));
+                string prefix = Path.Combine(Target, filepath.Replace(Source + Path.DirectorySeparatorChar, String.Empty));
                 return Path.Combine(prefix, Output.Replace("%foldername", new DirectoryInfo(filepath).Name));
             }
         }

@@ -313,7 +313,7 @@ namespace PDFOverlayApp
             }
 
             //create target string
-            string tempDir = Path.Combine(TargetDir, filepath.Replace(Source + "\\", ""));
+            string tempDir = Path.Combine(TargetDir, filepath.Replace(Source + Path.DirectorySeparatorChar, ""));
 
             // A single source file has no relative part, so its result goes straight into Target.
             if (Source == filepath)

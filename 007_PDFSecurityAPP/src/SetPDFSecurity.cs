@@ -506,7 +506,7 @@ namespace PDFSecurityAPP
 
             // Strips the Source prefix: Source "C:\in", file "C:\in\sub\a.pdf", Target "D:\out"
             // gives "D:\out\sub\a.pdf".
-            string FullPath = System.IO.Path.Combine(TargetDirectory, filepath.Replace(Source + "\\", ""));
+            string FullPath = System.IO.Path.Combine(TargetDirectory, filepath.Replace(Source + Path.DirectorySeparatorChar, ""));
 
             // In single-file mode nothing is relative to Source, so the file goes straight into
             // Target.

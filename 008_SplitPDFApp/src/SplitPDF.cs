@@ -406,11 +406,11 @@ namespace SplitPDFApp
                 targetFileNamePrefix = Prefix;
             }
 
-            // Strips the source folder plus a backslash so the file's relative path is kept under
+            // Strips the source folder plus a separator so the file's relative path is kept under
             // Target; for Source "C:\in" and file "C:\in\a\b.pdf" the result is Target\a\b.pdf. A
             // file directly passed as Source has no such prefix, which is why the next line
             // handles it separately.
-            String targetFileDirectory = Path.Combine(targetDirectory, filepath.Replace(Source + "\\", ""));
+            String targetFileDirectory = Path.Combine(targetDirectory, filepath.Replace(Source + Path.DirectorySeparatorChar, ""));
 
             if (Source == filepath) targetFileDirectory = targetDirectory;
 

@@ -554,10 +554,10 @@ namespace StampPDFAPP
                 filename = Output;
             }
 
-            // Strips the Source folder plus one backslash from the file path, so for a folder or
+            // Strips the Source folder plus one separator from the file path, so for a folder or
             // tree run the file's subfolder layout under Source is rebuilt under Target. With
             // Source "C:\in" and file "C:\in\a\x.pdf" this yields Target\a\x.pdf.
-            string combinedpath = System.IO.Path.Combine(tempTarget, filepath.Replace(Source + "\\", ""));
+            string combinedpath = System.IO.Path.Combine(tempTarget, filepath.Replace(Source + Path.DirectorySeparatorChar, ""));
             // In file mode the file path equals Source, so nothing would be stripped; the output
             // folder is then Target itself.
             if (Source == filepath) combinedpath = tempTarget;
