@@ -500,8 +500,7 @@ namespace CSVToPDFApp
         private static void Usage()
         {
             List<string> Help = new List<string>();
-            Help.Add("USAGE: StampPDFAPP.exe  [options] input...");
-            Help.Add("/Operation= (StampTextAsString,StampPageNumber,StampPageNumberBates,StampVariable,StampPDFImage,StampPDFText)");
+            Help.Add("USAGE: CSVToPDF.exe  [options] input...");
             Help.Add("/Source=");
             Help.Add("/SourceType= (file,folder,tree)");
             Help.Add("/Target=");
