@@ -382,15 +382,13 @@ namespace ExtractImages
         static void Usage()
         {
             List<string> lines = new List<string>();            
-            lines.Add("USAGE: SplitPDFApp.exe  [options] input...");
-            lines.Add("/Operation=  (PageRange,Bookmark,NormalSplit)");
+            lines.Add("USAGE: ExtractImage.exe  [options] input...");
             lines.Add("/Source=");
             lines.Add("/SourceType= (file,folder,tree)");
             lines.Add("/Target=");
             lines.Add("/Prefix=");
-            lines.Add("/SplitNumber=");
-            lines.Add("/StartPage=");
-            lines.Add("/EndPage=");
+            lines.Add("/AddKey");
+            lines.Add("/PageNumber=");
             lines.Add("/Password=");
 
             foreach (string line in lines)
