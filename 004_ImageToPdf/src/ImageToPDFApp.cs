@@ -212,8 +212,9 @@ namespace ImageToPdf
                 Usage();
             }
 
-            // Only "file" or no type is checked as a file; any other type is checked as a folder.
-            if (SourceType == null || SourceType.ToLower() == "file")
+            // Only "file" or no type is checked as a file, except for a merge, which ProcessSource
+            // sends to the folder branch; any other type is checked as a folder.
+            if ((SourceType == null || SourceType.ToLower() == "file") && Operation != "MergeFolderOfImagesToPDF")
             {
                 if (!File.Exists(Source))
                 {
