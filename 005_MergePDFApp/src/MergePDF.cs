@@ -141,7 +141,7 @@ namespace MergePDFApp
                 Output = "%foldername.pdf";
             }
 
-            if (SourceType == null || SourceType.ToLower() == "file")
+            if (SourceType != null && SourceType.ToLower() == "file")
             {
                 if (!File.Exists(Source))
                 {

@@ -4,6 +4,7 @@
 using System;
 using System.IO;
 using System.Text;
+using PdfSharpCore.Pdf.IO;
 using UglyToad.PdfPig;
 using UglyToad.PdfPig.DocumentLayoutAnalysis.TextExtractor;
 using UglyToad.PdfPig.Exceptions;
@@ -76,6 +77,14 @@ namespace Aquaforest.PDF
             {
                 throw new UnauthorizedAccessException(Path.GetFileName(FilePath) + " is protected and the password given is missing or wrong.");
             }
+        }
+
+        /// <summary>
+        /// The document opened by PdfSharpCore, for its pages to be copied into a new document.
+        /// </summary>
+        internal PdfSharpCore.Pdf.PdfDocument Import()
+        {
+            return PdfReader.Open(new MemoryStream(Bytes), Password, PdfDocumentOpenMode.Import);
         }
     }
 }
