@@ -86,5 +86,16 @@ namespace Aquaforest.PDF
         {
             return PdfReader.Open(new MemoryStream(Bytes), Password, PdfDocumentOpenMode.Import);
         }
+
+        /// <summary>
+        /// A new, unprotected document holding a copy of every page, to draw on and write.
+        /// </summary>
+        internal PdfSharpCore.Pdf.PdfDocument Copy()
+        {
+            PdfSharpCore.Pdf.PdfDocument copy = new PdfSharpCore.Pdf.PdfDocument();
+            foreach (PdfSharpCore.Pdf.PdfPage page in Import().Pages)
+                copy.AddPage(page);
+            return copy;
+        }
     }
 }
