@@ -417,48 +417,48 @@ namespace PDFSecurityAPP
             parameter = GetStringParameter("Permissions");
             if (parameter != null)
             {
-                // Each recognised name found in the value sets the matching flag to false; names
-                // not present keep PDFPermission's defaults.
+                // Each recognised name found in the value grants that permission; a new
+                // PDFPermission permits nothing, so names not present stay forbidden.
                 Permissions = new PDFPermission();
                 permissionString = parameter;
 
                 if (parameter.Contains("AllowAssembly"))
                 {
-                    Permissions.AllowAssembly = false;
+                    Permissions.AllowAssembly = true;
                 }
                 if (parameter.Contains("AllowDegradedPrinting"))
                 {
-                    Permissions.AllowDegradedPrinting = false;
+                    Permissions.AllowDegradedPrinting = true;
 
                 }
                 if (parameter.Contains("AllowExtractContents"))
                 {
-                    Permissions.AllowExtractContents = false;
+                    Permissions.AllowExtractContents = true;
 
                 }
                 if (parameter.Contains("AllowExtractForAccessibility"))
                 {
-                    Permissions.AllowExtractForAccessibility = false;
+                    Permissions.AllowExtractForAccessibility = true;
 
                 }
                 if (parameter.Contains("AllowFillInForm"))
                 {
-                    Permissions.AllowFillInForm = false;
+                    Permissions.AllowFillInForm = true;
 
                 }
                 if (parameter.Contains("AllowModifyAnnotations"))
                 {
-                    Permissions.AllowModifyAnnotations = false;
+                    Permissions.AllowModifyAnnotations = true;
 
                 }
                 if (parameter.Contains("AllowModifyContents"))
                 {
-                    Permissions.AllowModifyContents = false;
+                    Permissions.AllowModifyContents = true;
 
                 }
                 if (parameter.Contains("AllowPrinting"))
                 {
-                    Permissions.AllowPrinting = false;
+                    Permissions.AllowPrinting = true;
 
                 }
             }
