@@ -1,6 +1,6 @@
 // Stand-in for the PDF toolkit library the programs were written against: the fonts that pages
 // and stamps are drawn with. A font is a family name handed to PdfSharpCore's font resolving,
-// which on this machine maps any family name to an installed font.
+// which on this machine maps any family name to an installed font, or a TrueType file's path.
 using PdfSharpCore.Drawing;
 using PdfSharpCore.Pdf;
 
@@ -21,6 +21,17 @@ namespace Aquaforest.PDF.Font
         public static PDFType1Font GetStandardFont(string name)
         {
             return new PDFType1Font { FamilyName = name };
+        }
+    }
+
+    public class PDFTrueTypeFont : PDFFont
+    {
+        /// <summary>
+        /// A font read from the TrueType file at path.
+        /// </summary>
+        public static PDFTrueTypeFont LoadTTF(PDFDocument doc, string path)
+        {
+            return new PDFTrueTypeFont { FamilyName = FontFiles.Register(path) };
         }
     }
 }
