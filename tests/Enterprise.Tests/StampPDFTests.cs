@@ -84,8 +84,8 @@ namespace Enterprise.Tests
                 foreach (Page page in document.GetPages())
                 {
                     IPdfImage image = Assert.Single(page.GetImages());
-                    Assert.Equal(50, image.Bounds.Left, 0.5);
-                    Assert.Equal(60, image.Bounds.Bottom, 0.5);
+                    Assert.Equal(50, image.BoundingBox.Left, 0.5);
+                    Assert.Equal(60, image.BoundingBox.Bottom, 0.5);
                 }
             }
         }
