@@ -121,6 +121,8 @@ namespace Enterprise.Tests
             Assert.Equal((1.0, 0.0, 0.0), letter.Color.ToRGBValues());
             Match alpha = Regex.Match(Encoding.Latin1.GetString(File.ReadAllBytes(output)), @"/ca (0\.\d+)");
             Assert.Equal(0.5, double.Parse(alpha.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture), 2);
+            Programs.Run(work, App, "/Operation=StampTextAsString", "/Source=in/doc.pdf", "/Target=bold", "/StampObject=BOLD", "/FontName=Courier-Bold");
+            Assert.EndsWith("+DejaVu Sans Mono,Bold", FirstLetters(Path.Combine(work, "bold", "doc.pdf"), "BOLD")[0].FontName);
 
             var run = Programs.Run(work, App, "/Operation=StampPDFText", "/Source=in/doc.pdf", "/Target=out");
             Assert.Equal(1, run.Code);
