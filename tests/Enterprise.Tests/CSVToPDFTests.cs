@@ -43,12 +43,6 @@ namespace Enterprise.Tests
             Assert.StartsWith("Name,City,Note", File.ReadAllText(Path.Combine(work, "in", "sub", "more.csv")));
         }
 
-        static string FontOf(string path, string word)
-        {
-            using (var document = UglyToad.PdfPig.PdfDocument.Open(path))
-                return document.GetPage(1).GetWords().First(w => w.Text == word).Letters[0].FontName;
-        }
-
         [Fact]
         public void FontSizeRowHeightAndBadInput()
         {
@@ -60,8 +54,8 @@ namespace Enterprise.Tests
             int big = Programs.PageTexts(Path.Combine(work, "big", "people.pdf")).Length;
             int small = Programs.PageTexts(Path.Combine(work, "small", "people.pdf")).Length;
             Assert.True(small < big, small + " pages against " + big);
-            Assert.EndsWith("+DejaVu Sans", FontOf(Path.Combine(work, "big", "people.pdf"), "Name"));
-            Assert.EndsWith("+DejaVu Sans Mono", FontOf(Path.Combine(work, "small", "people.pdf"), "Name"));
+            Assert.EndsWith("+DejaVu Sans", Programs.FirstLetters(Path.Combine(work, "big", "people.pdf"), "Name")[0].FontName);
+            Assert.EndsWith("+DejaVu Sans Mono", Programs.FirstLetters(Path.Combine(work, "small", "people.pdf"), "Name")[0].FontName);
 
             File.WriteAllText(Path.Combine(work, "people.txt"), "a,b");
             var run = Programs.Run(work, App, "/Source=people.txt", "/Target=out");

@@ -5,6 +5,7 @@ using System.Linq;
 using PdfSharpCore.Drawing;
 using PdfSharpCore.Pdf;
 using PdfSharpCore.Pdf.IO;
+using UglyToad.PdfPig.Content;
 using UglyToad.PdfPig.DocumentLayoutAnalysis.TextExtractor;
 
 namespace Enterprise.Tests
@@ -79,6 +80,15 @@ namespace Enterprise.Tests
         {
             using (var document = UglyToad.PdfPig.PdfDocument.Open(path, new UglyToad.PdfPig.ParsingOptions { Password = password ?? "" }))
                 return document.GetPages().Select(page => ContentOrderTextExtractor.GetText(page)).ToArray();
+        }
+
+        /// <summary>
+        /// The first letter of the word on each page, or null where the page lacks it.
+        /// </summary>
+        public static Letter[] FirstLetters(string path, string word)
+        {
+            using (var document = UglyToad.PdfPig.PdfDocument.Open(path))
+                return document.GetPages().Select(page => page.GetWords().FirstOrDefault(w => w.Text == word)?.Letters[0]).ToArray();
         }
     }
 }

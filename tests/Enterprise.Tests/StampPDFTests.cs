@@ -20,15 +20,6 @@ namespace Enterprise.Tests
             return work;
         }
 
-        /// <summary>
-        /// The first letter of the word on each page, or null where the page lacks it.
-        /// </summary>
-        static Letter[] FirstLetters(string path, string word)
-        {
-            using (var document = UglyToad.PdfPig.PdfDocument.Open(path))
-                return document.GetPages().Select(page => page.GetWords().FirstOrDefault(w => w.Text == word)?.Letters[0]).ToArray();
-        }
-
         static void AssertAt(Letter letter, double x, double y)
         {
             Assert.NotNull(letter);
@@ -42,11 +33,11 @@ namespace Enterprise.Tests
             string work = MakeDocument();
             var run = Programs.Run(work, App, "/Operation=StampTextAsString", "/Source=in/doc.pdf", "/Target=out", "/StampObject=CONFIDENTIAL", "/Xaxis=100", "/Yaxis=700");
             Assert.Equal(0, run.Code);
-            foreach (Letter letter in FirstLetters(Path.Combine(work, "out", "doc.pdf"), "CONFIDENTIAL"))
+            foreach (Letter letter in Programs.FirstLetters(Path.Combine(work, "out", "doc.pdf"), "CONFIDENTIAL"))
                 AssertAt(letter, 100, 700);
 
             Programs.Run(work, App, "/Operation=StampTextAsString", "/Source=in/doc.pdf", "/Target=one", "/StampObject=CONFIDENTIAL", "/PageNumber=2");
-            Letter[] letters = FirstLetters(Path.Combine(work, "one", "doc.pdf"), "CONFIDENTIAL");
+            Letter[] letters = Programs.FirstLetters(Path.Combine(work, "one", "doc.pdf"), "CONFIDENTIAL");
             Assert.Null(letters[0]);
             AssertAt(letters[1], 20, 20);
             Assert.Null(letters[2]);
@@ -58,7 +49,7 @@ namespace Enterprise.Tests
             string work = MakeDocument();
             var run = Programs.Run(work, App, "/Operation=StampPDFText", "/Source=in/doc.pdf", "/StampObject=DRAFT", "/Xaxis=300", "/Yaxis=400");
             Assert.Equal(0, run.Code);
-            foreach (Letter letter in FirstLetters(Path.Combine(work, "in", "doc.pdf"), "DRAFT"))
+            foreach (Letter letter in Programs.FirstLetters(Path.Combine(work, "in", "doc.pdf"), "DRAFT"))
                 AssertAt(letter, 300, 400);
         }
 
@@ -95,9 +86,9 @@ namespace Enterprise.Tests
         {
             string work = MakeDocument();
             Programs.Run(work, App, "/Operation=StampPageNumber", "/Source=in/doc.pdf", "/Target=out", "/StartNumber=5", "/StartPage=2", "/Xaxis=500", "/Yaxis=30");
-            Assert.Null(FirstLetters(Path.Combine(work, "out", "doc.pdf"), "5")[0]);
-            AssertAt(FirstLetters(Path.Combine(work, "out", "doc.pdf"), "5")[1], 500, 30);
-            AssertAt(FirstLetters(Path.Combine(work, "out", "doc.pdf"), "6")[2], 500, 30);
+            Assert.Null(Programs.FirstLetters(Path.Combine(work, "out", "doc.pdf"), "5")[0]);
+            AssertAt(Programs.FirstLetters(Path.Combine(work, "out", "doc.pdf"), "5")[1], 500, 30);
+            AssertAt(Programs.FirstLetters(Path.Combine(work, "out", "doc.pdf"), "6")[2], 500, 30);
         }
 
         [Fact]
@@ -116,13 +107,13 @@ namespace Enterprise.Tests
             Programs.Run(work, App, "/Operation=StampTextAsString", "/Source=in/doc.pdf", "/Target=out", "/StampObject=MONO",
                 "/FontName=/usr/share/fonts/truetype/dejavu/DejaVuSansMono.ttf", "/StampColor=Red", "/Opacity=50");
             string output = Path.Combine(work, "out", "doc.pdf");
-            Letter letter = FirstLetters(output, "MONO")[0];
+            Letter letter = Programs.FirstLetters(output, "MONO")[0];
             Assert.EndsWith("+DejaVu Sans Mono", letter.FontName);
             Assert.Equal((1.0, 0.0, 0.0), letter.Color.ToRGBValues());
             Match alpha = Regex.Match(Encoding.Latin1.GetString(File.ReadAllBytes(output)), @"/ca (0\.\d+)");
             Assert.Equal(0.5, double.Parse(alpha.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture), 2);
             Programs.Run(work, App, "/Operation=StampTextAsString", "/Source=in/doc.pdf", "/Target=bold", "/StampObject=BOLD", "/FontName=Courier-Bold");
-            Assert.EndsWith("+DejaVu Sans Mono,Bold", FirstLetters(Path.Combine(work, "bold", "doc.pdf"), "BOLD")[0].FontName);
+            Assert.EndsWith("+DejaVu Sans Mono,Bold", Programs.FirstLetters(Path.Combine(work, "bold", "doc.pdf"), "BOLD")[0].FontName);
 
             var run = Programs.Run(work, App, "/Operation=StampPDFText", "/Source=in/doc.pdf", "/Target=out");
             Assert.Equal(1, run.Code);
