@@ -51,9 +51,9 @@ namespace CSVToPDFApp
 
             try
             {
-                // With no arguments args[0] throws and the general handler below prints the
-                // message and usage. Usage exits with code 1, so "help" never reaches argument
-                // parsing.
+                // With no arguments args[0] throws IndexOutOfRangeException, and the handler below
+                // asks for valid arguments and prints the usage. Usage exits with code 1, so "help"
+                // never reaches argument parsing.
                 if (args[0].ToLower() == "help")
                     Usage();
                 CommandLine = new Arguments(args);
@@ -64,7 +64,7 @@ namespace CSVToPDFApp
                 PDFToolkit.LicenseKey = GetLicenseKey();
                 ProcessSource();
             }
-            catch (ArgumentOutOfRangeException)
+            catch (IndexOutOfRangeException)
             {
                 WriteMessage(MessageTypes.ERROR, "Provide valid arguements.", "", "");
                 Usage();
@@ -81,8 +81,8 @@ namespace CSVToPDFApp
 
         private static void ProcessSource()
         {
-            // A missing SourceType means a single file. A value other than file, folder or tree
-            // matches no branch and converts nothing.
+            // A missing SourceType means a single file. ValidateCommand refuses a value other than
+            // file, folder or tree.
             if (SourceType == null || SourceType.ToLower() == "file")
             {
                 //Check if File exists
@@ -179,6 +179,12 @@ namespace CSVToPDFApp
                 Usage();
             }
 
+            if (SourceType != null && !new List<string>() { "file", "folder", "tree" }.Contains(SourceType.ToLower()))
+            {
+                WriteMessage(MessageTypes.FILE_ERROR, "Source Type \"" + SourceType + "\" is not valid.", "", "");
+                Usage();
+            }
+
             if ((SourceType == null || SourceType.ToLower() == "file"))
             {
                 //Check if File exists
@@ -215,9 +221,10 @@ namespace CSVToPDFApp
                 if (CommandLine[ParameterName] != null)
                     value = CommandLine[ParameterName];
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 //app.config does'nt exist
+                WriteMessage(MessageTypes.ERROR, ex.Message, "", "");
                 Environment.Exit(1);
             }
             return value;
@@ -426,9 +433,9 @@ namespace CSVToPDFApp
 
             if (File.Exists(filepath))
             {
-                // The pattern is lowercased before substitution, so only the pattern's case
-                // changes. For example, "%FileName.PDF" with Report.csv gives "Report.pdf".
-                dest_filename = Output.ToLower().Replace("%filename", Path.GetFileNameWithoutExtension(filepath));
+                // "%filename" matches in any case and the rest of the pattern keeps its own. For
+                // example, "%FileName.pdf" with Report.csv gives "Report.pdf".
+                dest_filename = Output.Replace("%filename", Path.GetFileNameWithoutExtension(filepath), StringComparison.OrdinalIgnoreCase);
             }
             else
             {
@@ -462,14 +469,14 @@ namespace CSVToPDFApp
             {
                 try
                 {
-                    // A failure to create the directory is ignored. The path is printed only when
-                    // creation succeeds.
+                    // A failure to create the directory is reported and the run goes on. The path is
+                    // printed only when creation succeeds.
                     Directory.CreateDirectory(target_dir);
                     Console.WriteLine(target_dir);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    WriteMessage(MessageTypes.ERROR, ex.Message, "", "");
                 }
             }
 

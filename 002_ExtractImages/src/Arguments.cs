@@ -15,8 +15,7 @@ namespace ExtractImages
         {
             Parameters = new StringDictionary();
             // At most three parts are kept, so "/Source=C:\in\a.pdf" gives "", "Source" and
-            // "C:\in\a.pdf", and any later ':' or '=' stays in the value. A space-separated token
-            // holding ':' or '=' splits in two and is read as a switch name.
+            // "C:\in\a.pdf", and any later ':' or '=' stays in the value.
             Regex Spliter = new Regex(@"^-{1,2}|^/|=|:",
                 RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
@@ -35,7 +34,8 @@ namespace ExtractImages
             foreach (string Txt in Args)
             {
                
-                Parts = Spliter.Split(Txt, 3);
+                // A token with no leading -, -- or / is a value, kept whole: "C:\in" is not split.
+                Parts = Txt.StartsWith("-") || Txt.StartsWith("/") ? Spliter.Split(Txt, 3) : new string[] { Txt };
                 switch (Parts.Length)
                 {
                     // Found a value (for the last parameter 

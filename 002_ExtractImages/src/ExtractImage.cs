@@ -32,7 +32,7 @@ namespace ExtractImages
 
         /// <summary>
         /// Every failure path ends in Usage, which exits with code 1. With no arguments, args[0]
-        /// throws, and the general handler prints the message and then the usage.
+        /// throws, and the handler asks for valid arguments and then prints the usage.
         /// </summary>
         static void Main(string[] args)
         {
@@ -48,7 +48,7 @@ namespace ExtractImages
                 PDFToolkit.LicenseKey = GetLicenseKey();
                 ProcessSource();
             }
-            catch (System.ArgumentOutOfRangeException)
+            catch (System.IndexOutOfRangeException)
             {
                 WriteMessage(MessageTypes.ERROR, "Provide valid arguements.", "", "");
                 Usage();
@@ -61,8 +61,8 @@ namespace ExtractImages
           }
 
         /// <summary>
-        /// A SourceType other than file, folder or tree (in any case) processes nothing. Without a
-        /// Target, each PDF's own path is passed as the extraction target.
+        /// ValidateCommand refuses a SourceType other than file, folder or tree (in any case).
+        /// Without a Target, each PDF's own path is passed as the extraction target.
         /// </summary>
         static void ProcessSource()
         {
@@ -105,7 +105,7 @@ namespace ExtractImages
         static void RunCommand(string source, string target)
         {
             Console.WriteLine("Extracting Images From : " + Path.GetFullPath(source));
-            PDFDocument Mypdf;
+            PDFDocument Mypdf = null;
             string ImageName;
             PDFImageExtractor ImageExtractor;
             
@@ -138,6 +138,7 @@ namespace ExtractImages
             }
             catch (Exception ex)
             {
+                if (Mypdf != null) Mypdf.Close();
                 WriteMessage(MessageTypes.ERROR, ex.Message, "", "");
                 // Without OnErrorContinue, the first failing PDF stops the whole batch with exit
                 // code 1.
@@ -194,6 +195,12 @@ namespace ExtractImages
                 Usage();                
             }
 
+            if (SourceType != null && !new List<string>() { "file", "folder", "tree" }.Contains(SourceType.ToLower()))
+            {
+                WriteMessage(MessageTypes.FILE_ERROR, "Source Type \"" + SourceType + "\" is not valid.", "", "");
+                Usage();
+            }
+
             //Sourcetype is file, check if file exists
             if (SourceType == null || SourceType.ToLower() == "file") //Default SourceType, source can be FILE,FOLDER or a TREE
             {
@@ -215,7 +222,7 @@ namespace ExtractImages
 
         /// <summary>
         /// A command-line value overrides the appSettings entry of the same name. Any exception
-        /// exits with code 1 and prints no message.
+        /// prints its message and exits with code 1.
         /// </summary>
         static string GetStringParameter(string ParameterName)
         {
@@ -228,8 +235,9 @@ namespace ExtractImages
                 if (CommandLine[ParameterName] != null)
                     Param = CommandLine[ParameterName];
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                WriteMessage(MessageTypes.ERROR, ex.Message, "", "");
                 Environment.Exit(1);
             }
             return Param;
@@ -349,12 +357,13 @@ namespace ExtractImages
             {
                 try
                 {
-                    // A failure to create the folder is ignored here.
+                    // A failure to create the folder is reported here.
                     Directory.CreateDirectory(TargetFolderPath);
                     Console.WriteLine(TargetFolderPath);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    WriteMessage(MessageTypes.ERROR, ex.Message, "", "");
                 }
             }
 

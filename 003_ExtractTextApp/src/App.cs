@@ -38,8 +38,8 @@ namespace ExtractTextApp
             Console.WriteLine("ExtractText.exe (C) Example Software Ltd 2013");
             try
             {
-                // With no arguments args[0] throws, and the general handler below prints its
-                // message and the usage.
+                // With no arguments args[0] throws, and the handler below asks for valid arguments
+                // and prints the usage.
                 if (args[0].ToLower() == "help") Usage();
                 CommandLine = new Arguments(args);
                 GetParameters();
@@ -48,7 +48,7 @@ namespace ExtractTextApp
                 Aquaforest.PDF.PDFToolkit.LicenseKey = GetLicenseKey();
                 ProcessSource();
             }
-            catch (ArgumentOutOfRangeException)
+            catch (IndexOutOfRangeException)
             {
                 WriteMessage(MessageTypes.ERROR, "Provide valid arguements.", "", "");
                 Usage();
@@ -62,8 +62,8 @@ namespace ExtractTextApp
 
         private static void ProcessSource()
         {
-            // SourceType is compared case-insensitively; a value other than file, folder or tree
-            // processes nothing.
+            // SourceType is compared case-insensitively; ValidateCommand refuses a value other than
+            // file, folder or tree.
             if (SourceType == null || SourceType.ToLower() == "file")
             {
                 if (File.Exists(Source)) RunCommand(Source, Target == null ? Source : GetTargetFileName(Source));
@@ -91,6 +91,7 @@ namespace ExtractTextApp
 
         private static void RunCommand(string source, string target)
         {
+            PDFDocument doc = null;
             try
             {
                 Console.WriteLine("Extracting text from : " + Path.GetFullPath(source));
@@ -98,7 +99,6 @@ namespace ExtractTextApp
                 // written as "C:\in\a.txt".
                 target = Path.Combine(Path.GetDirectoryName(target), Path.GetFileNameWithoutExtension(target)+".txt");
 
-                PDFDocument doc = null;
                 if(Password == null)
                     doc = new PDFDocument(source);
                 else
@@ -114,6 +114,7 @@ namespace ExtractTextApp
             }
             catch (Exception ex)
             {
+                if (doc != null) doc.Close();
                 WriteMessage(MessageTypes.ERROR, ex.Message, "", "");
 
                 // With OnErrorContinue unset or "false", the first failing file ends the run with
@@ -131,6 +132,12 @@ namespace ExtractTextApp
             if (Source == null)
             {
                 WriteMessage(MessageTypes.FILE_ERROR, "No Source Specified.", "", "");
+                Usage();
+            }
+
+            if (SourceType != null && !new List<string>() { "file", "folder", "tree" }.Contains(SourceType.ToLower()))
+            {
+                WriteMessage(MessageTypes.FILE_ERROR, "Source Type \"" + SourceType + "\" is not valid.", "", "");
                 Usage();
             }
 
@@ -165,10 +172,11 @@ namespace ExtractTextApp
                 if (CommandLine[ParameterName] != null)
                     value = CommandLine[ParameterName];
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any failure while reading settings ends the process with exit code 1 and no
-                // message.
+                // Any failure while reading settings prints its message and ends the process with
+                // exit code 1.
+                WriteMessage(MessageTypes.ERROR, ex.Message, "", "");
                 Environment.Exit(1);
             }
 
@@ -269,9 +277,9 @@ namespace ExtractTextApp
             string output = string.Empty;
             if (File.Exists(filepath))
             {
-                // Output is lowercased before the name is inserted, so "OUT_%filename.PDF" for
-                // "Report.pdf" gives "out_Report.pdf".
-                output = Output.ToLower().Replace("%filename", Path.GetFileNameWithoutExtension(filepath));
+                // "%filename" matches in any case, so "OUT_%FileName.txt" for "Report.pdf" gives
+                // "OUT_Report.txt".
+                output = Output.Replace("%filename", Path.GetFileNameWithoutExtension(filepath), StringComparison.OrdinalIgnoreCase);
             }
             else
                 output = Output;
@@ -297,14 +305,14 @@ namespace ExtractTextApp
 
             if (!Directory.Exists(dirname))
             {
-                // A creation failure is ignored here; the write in RunCommand then fails and is
+                // A creation failure is reported here; the write in RunCommand then fails and is
                 // reported there.
                 try
                 {
                     Directory.CreateDirectory(dirname);
                     Console.WriteLine(dirname);
                 }
-                catch (Exception) { }
+                catch (Exception ex) { WriteMessage(MessageTypes.ERROR, ex.Message, "", ""); }
             }
 
             return Path.Combine(dirname, output);
@@ -374,7 +382,8 @@ namespace ExtractTextApp
                 // Splits into at most three parts on a leading "-", "--" or "/", or on "=" or ":".
                 // "/Source=a.pdf" gives "", "Source" and "a.pdf"; "/OnErrorContinue" gives two
                 // parts; a bare value gives one.
-                Parts = Spliter.Split(Txt, 3);
+                // A token with no leading -, -- or / is a value, kept whole: "C:\in" is not split.
+                Parts = Txt.StartsWith("-") || Txt.StartsWith("/") ? Spliter.Split(Txt, 3) : new string[] { Txt };
                 switch (Parts.Length)
                 {
                     case 1:

@@ -49,7 +49,7 @@ namespace ImageToPdf
                 ProcessSource();
                 
             }
-            catch (ArgumentOutOfRangeException ex)
+            catch (IndexOutOfRangeException ex)
             {
                 WriteMessage(MessageTypes.ERROR, "Provide valid arguements.", "", "");
                 Usage();
@@ -89,8 +89,8 @@ namespace ImageToPdf
             // Extensions are compared in lowercase, so ".JPG" matches too.
             List<string> ImageFormats = new List<string>() { ".jpeg", ".png", ".bmp", ".wbmp", ".tif", ".tiff", ".jpg" };
 
-            // With no SourceType, a merge skips this branch and falls through to the folder
-            // branch.
+            // With no SourceType or "file", a merge skips this branch and falls through to the
+            // folder branch, as ValidateCommand checked Source as a folder.
             if ((SourceType == null || SourceType.ToLower() == "file") && Operation != "MergeFolderOfImagesToPDF")
             {
                 if (File.Exists(Source) && ImageFormats.Contains(Path.GetExtension(Source).ToLower()))
@@ -98,7 +98,7 @@ namespace ImageToPdf
                 else
                     WriteMessage(MessageTypes.FILE_ERROR, Source + " does not exist.", "", "");
             }
-            else if (SourceType == null || SourceType.ToLower() == "folder")
+            else if (SourceType == null || SourceType.ToLower() == "folder" || SourceType.ToLower() == "file")
             {
                 //We have to treat folders differently
                 //We have to treat folders and Files differently when Converting multiple folders
@@ -212,6 +212,12 @@ namespace ImageToPdf
                 Usage();
             }
 
+            if (SourceType != null && !new List<string>() { "file", "folder", "tree" }.Contains(SourceType.ToLower()))
+            {
+                WriteMessage(MessageTypes.FILE_ERROR, "Source Type \"" + SourceType + "\" is not valid.", "", "");
+                Usage();
+            }
+
             // Only "file" or no type is checked as a file, except for a merge, which ProcessSource
             // sends to the folder branch; any other type is checked as a folder.
             if ((SourceType == null || SourceType.ToLower() == "file") && Operation != "MergeFolderOfImagesToPDF")
@@ -247,6 +253,7 @@ namespace ImageToPdf
             catch (Exception ex)
             {
                 // Any failure while reading a setting ends the process with exit code 1.
+                WriteMessage(MessageTypes.ERROR, ex.Message, "", "");
                 Environment.Exit(1);
             }
 
@@ -316,10 +323,9 @@ namespace ImageToPdf
 
             if (File.Exists(filepath))
             {
-                // The whole pattern is lowercased before the file name is inserted, so the name
-                // keeps its case and only the pattern's own text is lowered. For example,
-                // "Scan1.PNG" with "%filename.pdf" gives "Scan1.pdf".
-                OutputPath = Output.ToLower().Replace("%filename", Path.GetFileNameWithoutExtension(filepath));
+                // "%filename" matches in any case, and both the pattern and the inserted name keep
+                // their own case. For example, "Scan1.PNG" with "%filename.pdf" gives "Scan1.pdf".
+                OutputPath = Output.Replace("%filename", Path.GetFileNameWithoutExtension(filepath), StringComparison.OrdinalIgnoreCase);
             }
             else if (Directory.Exists(filepath))
             {
@@ -340,10 +346,10 @@ namespace ImageToPdf
 
             string OutputDirectory = string.Empty;
 
-            // A path with an extension names a file, so only its folder is kept. "D:\out\a\b.png"
-            // becomes "D:\out\a", and the result is then "D:\out\a\b.pdf" with the default
-            // pattern.
-            if (Path.GetExtension(NewOutputDir).StartsWith("."))
+            // A file's path with an extension is cut to its folder. "D:\out\a\b.png" becomes
+            // "D:\out\a", and the result is then "D:\out\a\b.pdf" with the default pattern. A
+            // folder's path is kept whole, even with a dot in its name.
+            if (!Directory.Exists(filepath) && Path.GetExtension(NewOutputDir).StartsWith("."))
             {
                 OutputDirectory = Path.GetDirectoryName(NewOutputDir);
             }
@@ -356,13 +362,13 @@ namespace ImageToPdf
             {
                 try
                 {
-                    // Creation failures are swallowed; the combined path is still returned.
+                    // Creation failures are reported; the combined path is still returned.
                     Directory.CreateDirectory(OutputDirectory);
                     Console.WriteLine(OutputDirectory);
                 }
                 catch (Exception ex)
                 {
-                    //Do Nothing
+                    WriteMessage(MessageTypes.ERROR, ex.Message, "", "");
                 }
             }
 

@@ -26,8 +26,8 @@ namespace MergePDFApp
             
             try
             {
-                // With no arguments, args[0] throws and the general handler below prints the
-                // message and usage.
+                // With no arguments, args[0] throws and the handler below asks for valid
+                // arguments and prints the usage.
                 if (args[0].ToLower() == "help")
                     Usage();
                 CommandLine = new Arguments(args);
@@ -36,7 +36,7 @@ namespace MergePDFApp
                 PDFToolkit.LicenseKey = GetLicenseKey();
                 ProcessSource();
             }
-            catch (ArgumentOutOfRangeException)
+            catch (IndexOutOfRangeException)
             {
                 WriteMessage(MessageTypes.ERROR, "Provide valid arguements.", "", "");
                 Usage();
@@ -134,11 +134,17 @@ namespace MergePDFApp
                 Usage();
             }
 
-            // The check is case-sensitive, so an Output ending in ".PDF" is also replaced by the
-            // default name pattern.
-            if (Output == null || !Output.EndsWith(".pdf"))
+            // The check ignores case, so an Output ending in ".PDF" is kept.
+            if (Output == null || !Output.ToLower().EndsWith(".pdf"))
             {
                 Output = "%foldername.pdf";
+            }
+
+            // ProcessSource merges only a folder or a tree.
+            if (SourceType != null && !new List<string>() { "folder", "tree" }.Contains(SourceType.ToLower()))
+            {
+                WriteMessage(MessageTypes.FILE_ERROR, "Source Type \"" + SourceType + "\" is not valid.", "", "");
+                Usage();
             }
 
             if (SourceType != null && SourceType.ToLower() == "file")
@@ -169,10 +175,11 @@ namespace MergePDFApp
                 if (CommandLine[ParameterName] != null)
                     parameterValue = CommandLine[ParameterName];
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any failure while reading settings ends the process with exit code 1 and no
-                // message.
+                // Any failure while reading settings prints its message and ends the process with
+                // exit code 1.
+                WriteMessage(MessageTypes.ERROR, ex.Message, "", "");
                 Environment.Exit(1);
             }
             return parameterValue;
@@ -261,7 +268,7 @@ namespace MergePDFApp
             List<string> UsageList = new List<string>();
             UsageList.Add("USAGE: MergePDFApp.exe  [options] input...");
             UsageList.Add("/Source=");
-            UsageList.Add("/SourceType= (file,folder,tree)");
+            UsageList.Add("/SourceType= (folder,tree)");
             UsageList.Add("/Target=");
             UsageList.Add("/Output=");
 
@@ -299,7 +306,8 @@ namespace MergePDFApp
             {
                 // Look for new parameters (-,/ or --) and a
                 // possible enclosed value (=,:)
-                Parts = Spliter.Split(Txt, 3);
+                // A token with no leading -, -- or / is a value, kept whole: "C:\in" is not split.
+                Parts = Txt.StartsWith("-") || Txt.StartsWith("/") ? Spliter.Split(Txt, 3) : new string[] { Txt };
                 switch (Parts.Length)
                 {
                     // Found a value (for the last parameter 

@@ -36,7 +36,8 @@ namespace PDFOverlayApp
             {
                 // Look for new parameters (-,/ or --) and a
                 // possible enclosed value (=,:)
-                Parts = Spliter.Split(Txt, 3);
+                // A token with no leading -, -- or / is a value, kept whole: "C:\in" is not split.
+                Parts = Txt.StartsWith("-") || Txt.StartsWith("/") ? Spliter.Split(Txt, 3) : new string[] { Txt };
 
                 switch (Parts.Length)
                 {

@@ -37,8 +37,9 @@ namespace PDFOverlayApp
             Console.WriteLine(@"PDFOverlay.exe (C) Contoso Software 2013");
             try
             {
-                // With no arguments, args[0] throws IndexOutOfRangeException, which the general
-                // catch reports before printing usage. "help" exits here through Usage.
+                // With no arguments, args[0] throws IndexOutOfRangeException, which the catch
+                // below reports as invalid arguments before printing usage. "help" exits here
+                // through Usage.
                 if (args[0].ToLower() == "help")
                     Usage();
 
@@ -57,7 +58,7 @@ namespace PDFOverlayApp
 
 
             }
-            catch (ArgumentOutOfRangeException)
+            catch (IndexOutOfRangeException)
             {
                 WriteMessage(MessageTypes.ERROR, "Provide valid arguements.", "", "");
                 Usage();
@@ -72,8 +73,8 @@ namespace PDFOverlayApp
         static void ProcessSource()
         {
             String[] files;
-            // No SourceType means a single file. A type other than file, folder or tree processes
-            // nothing.
+            // No SourceType means a single file. ValidateCommand refuses a type other than file,
+            // folder or tree.
             if (SourceType == null || SourceType.ToLower() == "file")
             {
                 // Without a Target, the result is written over the source file itself.
@@ -116,11 +117,10 @@ namespace PDFOverlayApp
 
             Console.WriteLine("Overlaying : " + Path.GetFullPath(source) + " \nwith " + Path.GetFullPath(OverlayPDF));
            
-
+            PDFDocument pdf = null, overlay = null;
             try
             {
                                 
-                PDFDocument pdf, overlay;
                 if (Password == null)
                 {
                     pdf = new PDFDocument(source);
@@ -143,6 +143,8 @@ namespace PDFOverlayApp
             }
             catch (Exception e)
             {
+                if (pdf != null) pdf.Close();
+                if (overlay != null) overlay.Close();
                 WriteMessage(MessageTypes.ERROR, e.Message, "", "");
                 // Exiting with code 1 ends the whole batch. With OnErrorContinue set, the loop
                 // moves on to the next file.
@@ -166,7 +168,7 @@ namespace PDFOverlayApp
                 Usage();
             }
             // Check that an output file name was provided.
-            if (Output == null || !Output.EndsWith(".pdf"))
+            if (Output == null || !Output.ToLower().EndsWith(".pdf"))
             {
                 Output = @"%filename.pdf";
             }
@@ -175,6 +177,12 @@ namespace PDFOverlayApp
             if (OverlayPDF == null)
             {
                 WriteMessage(MessageTypes.FILE_ERROR, @"No Overlay File Specified.", "", "");
+                Usage();
+            }
+
+            if (SourceType != null && !new List<string>() { "file", "folder", "tree" }.Contains(SourceType.ToLower()))
+            {
+                WriteMessage(MessageTypes.FILE_ERROR, "Source Type \"" + SourceType + "\" is not valid.", "", "");
                 Usage();
             }
 
@@ -204,12 +212,13 @@ namespace PDFOverlayApp
             try
             {
                 if (ConfigurationManager.AppSettings.Get(ParameterName) != null) sReturn = ConfigurationManager.AppSettings.Get(ParameterName);
-                // The command line overrides the config file. Any failure reading either one ends
-                // the process with code 1 and no message.
+                // The command line overrides the config file. Any failure reading either one prints
+                // its message and ends the process with code 1.
                 if (CommandLine[ParameterName] != null) sReturn = CommandLine[ParameterName];
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                WriteMessage(MessageTypes.ERROR, ex.Message, "", "");
                 Environment.Exit(1);
             }
 
@@ -303,9 +312,9 @@ namespace PDFOverlayApp
             String outName = String.Empty;
             if (File.Exists(filepath))
             {
-                // The template is lowercased before substitution, but the file name is not: Output
-                // "Out_%FileName.pdf" for "Report.pdf" gives "out_Report.pdf".
-                outName = Output.ToLower().Replace(@"%filename", Path.GetFileNameWithoutExtension(filepath));
+                // "%filename" matches in any case and the template keeps its own: Output
+                // "Out_%FileName.pdf" for "Report.pdf" gives "Out_Report.pdf".
+                outName = Output.Replace(@"%filename", Path.GetFileNameWithoutExtension(filepath), StringComparison.OrdinalIgnoreCase);
             }
             else
             {
@@ -339,9 +348,9 @@ namespace PDFOverlayApp
                     Directory.CreateDirectory(outDir);
                     Console.WriteLine(outDir);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    WriteMessage(MessageTypes.ERROR, ex.Message, "", "");
                 }
 
             }

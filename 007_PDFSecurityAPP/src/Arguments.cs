@@ -36,10 +36,9 @@ namespace PDFSecurityAPP
             {
                 // Look for new parameters (-,/ or --) and a
                 // possible enclosed value (=,:)
-                Parts = Spliter.Split(Txt, 3);
+                // A token with no leading -, -- or / is a value, kept whole: "C:\in" is not split.
+                Parts = Txt.StartsWith("-") || Txt.StartsWith("/") ? Spliter.Split(Txt, 3) : new string[] { Txt };
 
-                // A space-separated value that holds ':' or '=' is split too and is read as a new
-                // parameter rather than as a value.
                 switch (Parts.Length)
                 {
                     // Found a value (for the last parameter 

@@ -71,7 +71,7 @@ namespace PDFSecurityAPP
 
 
             }
-            catch (ArgumentOutOfRangeException)
+            catch (IndexOutOfRangeException)
             {
                 WriteMessage(MessageTypes.ERROR,
                         "Provide valid arguements.",
@@ -96,7 +96,7 @@ namespace PDFSecurityAPP
 
         /// <summary>
         /// SourceType is compared case-insensitively. Null or "file" means a single file; "folder"
-        /// and "tree" scan for *.pdf. Any other value processes nothing.
+        /// and "tree" scan for *.pdf. ValidateCommand refuses any other value.
         /// </summary>
         static void ProcessSource()
         {
@@ -160,12 +160,11 @@ namespace PDFSecurityAPP
         /// </summary>
         private static void RunCommand(string source, string target)
         {//Security
-
+            PDFDocument inputFile = null;
             try
             {
 
                 Console.WriteLine("Setting Security For : " + Path.GetFullPath(source));
-                PDFDocument inputFile;
 
                 // A non-empty FormerPassword is needed to open a file that is already protected.
                 if (String.IsNullOrEmpty(FormerPassword))
@@ -192,6 +191,7 @@ namespace PDFSecurityAPP
             }
             catch (Exception ex)
             {
+                if (inputFile != null) inputFile.Close();
                 WriteMessage(MessageTypes.ERROR,
                        ex.Message,
                        "",
@@ -271,6 +271,12 @@ namespace PDFSecurityAPP
                 Usage();
             }
 
+            if (SourceType != null && !new List<string>() { "file", "folder", "tree" }.Contains(SourceType.ToLower()))
+            {
+                WriteMessage(MessageTypes.FILE_ERROR, "Source Type \"" + SourceType + "\" is not valid.", "", "");
+                Usage();
+            }
+
             //validate source
 
             if (!(SourceType != null && SourceType.ToLower() != "file"))
@@ -342,8 +348,9 @@ namespace PDFSecurityAPP
 
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                WriteMessage(MessageTypes.ERROR, ex.Message, "", "");
                 Environment.Exit(1);
 
 
@@ -495,9 +502,9 @@ namespace PDFSecurityAPP
             string NewFileName = string.Empty;
             if (File.Exists(filepath))
             {
-                // Output is lower-cased before substitution, but the inserted name keeps its case:
+                // "%filename" matches in any case and the inserted name keeps its case:
                 // "%FileName_sec.pdf" for "Report.pdf" gives "Report_sec.pdf".
-                NewFileName = Output.ToLower().Replace("%filename", Path.GetFileNameWithoutExtension(filepath));
+                NewFileName = Output.Replace("%filename", Path.GetFileNameWithoutExtension(filepath), StringComparison.OrdinalIgnoreCase);
             }
             else
             {
@@ -528,16 +535,16 @@ namespace PDFSecurityAPP
 
             if (!Directory.Exists(path))
             {
-                // A failed create is ignored here; the write then fails inside RunCommand and
+                // A failed create is reported here; the write then fails inside RunCommand and
                 // follows OnErrorContinue.
                 try
                 {
                     Directory.CreateDirectory(path);
                     Console.WriteLine(path);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    WriteMessage(MessageTypes.ERROR, ex.Message, "", "");
                 }
             }
 

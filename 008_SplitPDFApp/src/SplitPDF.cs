@@ -45,9 +45,8 @@ namespace SplitPDFApp
 
             try
             {
-                // An empty argument list makes args[0] throw
-                // ArgumentOutOfRangeException-compatible IndexOutOfRange; either way the general
-                // handlers print usage and exit.
+                // An empty argument list makes args[0] throw IndexOutOfRangeException; the
+                // handler below asks for valid arguments, prints usage and exits.
                 if (args[0].ToLower() == "help") Usage();
                 CommandLine = new Arguments(args);
                 GetParameters();
@@ -57,7 +56,7 @@ namespace SplitPDFApp
                 PDFToolkit.LicenseKey = GetLicenseKey();
                 ProcessSource();
             }
-            catch (System.ArgumentOutOfRangeException)
+            catch (System.IndexOutOfRangeException)
             {
                 WriteMessage(MessageTypes.ERROR, "Provide valid arguements.", "", "");
                 Usage();
@@ -75,7 +74,7 @@ namespace SplitPDFApp
             String[] pdfFiles = null;
 
             // An unset SourceType is treated as "file"; values are compared case-insensitively,
-            // and any other value does nothing here.
+            // and ValidateCommand refuses any other value.
             if (SourceType == null || SourceType.ToLower() == "file")
             {
                 if (File.Exists(Source))
@@ -112,9 +111,9 @@ namespace SplitPDFApp
         private static void RunCommand(String source, String target)
         {
             System.Console.WriteLine("Splitting : " + Path.GetFullPath(source));
+            PDFDocument pdfDocument = null;
             try
             {
-                PDFDocument pdfDocument;
                 if (Password == null) pdfDocument = new PDFDocument(source);
                 else pdfDocument = new PDFDocument(source, Password);
 
@@ -144,14 +143,15 @@ namespace SplitPDFApp
                         splitter.SplitByRepeatingNumber(StartPage, endPage, SplitNumber);
                         break;
                 }
-                // Close is only reached when the split succeeds.
                 pdfDocument.Close();
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // A failed file is skipped silently when OnErrorContinue is true; otherwise the
-                // whole run stops with exit code 1 and no error text is shown.
+                if (pdfDocument != null) pdfDocument.Close();
+                WriteMessage(MessageTypes.ERROR, ex.Message, "", "");
+                // A failed file is reported and skipped when OnErrorContinue is true; otherwise
+                // the whole run stops with exit code 1.
                 if (!OnErrorContinue)
                 {
                     WriteMessage(MessageTypes.INFORMATION, "Halting Job Because Continue On Error is set to false", "", "");
@@ -212,8 +212,13 @@ namespace SplitPDFApp
                 Usage();
             }
 
-            // Any SourceType other than "file" or unset is checked as a folder, even values
-            // ProcessSource later ignores.
+            if (SourceType != null && !new List<string>() { "file", "folder", "tree" }.Contains(SourceType.ToLower()))
+            {
+                WriteMessage(MessageTypes.FILE_ERROR, "Source Type \"" + SourceType + "\" is not valid.", "", "");
+                Usage();
+            }
+
+            // Any SourceType other than "file" or unset is checked as a folder.
             if ((SourceType == null) || (SourceType.ToLower() == "file"))
             {
                 if (!File.Exists(Source))
@@ -250,8 +255,9 @@ namespace SplitPDFApp
                 if (CommandLine[ParameterName] != null)
                     Result = CommandLine[ParameterName];
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                WriteMessage(MessageTypes.ERROR, ex.Message, "", "");
                 Environment.Exit(1);
             }
 
@@ -396,10 +402,9 @@ namespace SplitPDFApp
             String targetFileNamePrefix = String.Empty;
             if (File.Exists(filepath))
             {
-                // Prefix is lower-cased before "%filename" is replaced, so the token matches in
-                // any case but the rest of the prefix also comes out lower-case; the inserted file
-                // name keeps its own case.
-                targetFileNamePrefix = Prefix.ToLower().Replace("%filename", Path.GetFileNameWithoutExtension(filepath));
+                // The "%filename" token matches in any case; the rest of the prefix and the
+                // inserted file name keep their own case.
+                targetFileNamePrefix = Prefix.Replace("%filename", Path.GetFileNameWithoutExtension(filepath), StringComparison.OrdinalIgnoreCase);
             }
             else
             {
@@ -428,8 +433,8 @@ namespace SplitPDFApp
             }
 
 
-            // A failure creating the directory is swallowed, so the error surfaces later when the
-            // splitter writes.
+            // A failure creating the directory is reported, and the splitter's write then fails
+            // too.
             if (!Directory.Exists(createDir))
             {
                 try
@@ -437,8 +442,9 @@ namespace SplitPDFApp
                     Directory.CreateDirectory(createDir);
                     System.Console.WriteLine(createDir);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    WriteMessage(MessageTypes.ERROR, ex.Message, "", "");
                 }
             }
 
@@ -485,7 +491,10 @@ namespace SplitPDFApp
                 "/SplitNumber=",
                 "/StartPage=",
                 "/EndPage=",
-                "/Password="
+                "/Password=",
+                "/PageRange=",
+                "/RepeatRange=",
+                "/OnErrorContinue"
             };
 
             foreach (String item in UsageList)

@@ -59,7 +59,7 @@ namespace StampPDFAPP
 
             try
             {
-                // Reading args[0] with no arguments throws ArgumentOutOfRangeException. That case
+                // Reading args[0] with no arguments throws IndexOutOfRangeException. That case
                 // is caught below and shows the usage text.
                 if (args[0].ToLower() == "help")
                     Usage();
@@ -74,7 +74,7 @@ namespace StampPDFAPP
                 PDFToolkit.LicenseKey = GetLicenseKey();
                 ProcessSource();
             }
-            catch (ArgumentOutOfRangeException)
+            catch (IndexOutOfRangeException)
             {
                 WriteMessage(MessageTypes.ERROR, "Provide valid arguements.", "", "");
                 Usage();
@@ -120,8 +120,8 @@ namespace StampPDFAPP
         private static void ProcessSource()
         {
 
-            // A null SourceType means a single file, and the comparison ignores case. An unknown
-            // SourceType matches no branch and processes nothing.
+            // A null SourceType means a single file, and the comparison ignores case. ValidateCommand
+            // refuses an unknown SourceType.
             if (SourceType == null || SourceType.ToLower() == "file")
             {
                 if (File.Exists(Source))
@@ -285,8 +285,13 @@ namespace StampPDFAPP
                 WriteMessage(MessageTypes.FILE_ERROR, "Operation \"" + Operation + "\" is not valid.", "", "");
                 Usage();
             }
-            // Any SourceType other than "file" or null is checked as a folder here, even one that
-            // ProcessSource will not handle.
+            if (SourceType != null && !new List<string>() { "file", "folder", "tree" }.Contains(SourceType.ToLower()))
+            {
+                WriteMessage(MessageTypes.FILE_ERROR, "Source Type \"" + SourceType + "\" is not valid.", "", "");
+                Usage();
+            }
+
+            // Any SourceType other than "file" or null is checked as a folder here.
             if (SourceType == null || SourceType.ToLower() == "file")
             {
                 if (!File.Exists(Source))
@@ -321,10 +326,11 @@ namespace StampPDFAPP
                 // second and overwrites any configured value.
                 if (CommandLine[ParameterName] != null) return_ = CommandLine[ParameterName];
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any failure while reading a setting ends the program at once, with exit code 1
-                // and no message.
+                // Any failure while reading a setting prints its message and ends the program at
+                // once, with exit code 1.
+                WriteMessage(MessageTypes.ERROR, ex.Message, "", "");
                 Environment.Exit(1);
             }
             return return_;
@@ -543,11 +549,10 @@ namespace StampPDFAPP
             string filename = string.Empty;
             if (File.Exists(filepath))
             {
-                // Output is lower-cased before "%filename" is replaced, so any capitals in the
-                // rest of the Output pattern are lost, while the source file's own name keeps its
-                // case. With Output "%filename.pdf" and source "Report.pdf" the result is
-                // "Report.pdf".
-                filename = Output.ToLower().Replace("%filename", Path.GetFileNameWithoutExtension(filepath));
+                // "%filename" matches in any case, and the rest of the Output pattern and the
+                // source file's own name keep their case. With Output "%filename.pdf" and source
+                // "Report.pdf" the result is "Report.pdf".
+                filename = Output.Replace("%filename", Path.GetFileNameWithoutExtension(filepath), StringComparison.OrdinalIgnoreCase);
             }
             else
             {
@@ -574,14 +579,14 @@ namespace StampPDFAPP
             }
             if (!Directory.Exists(tmpfolder))
             {
-                // A failure to create the folder is ignored here. It shows up later as a stamping
-                // error for that file.
+                // A failure to create the folder is reported here. It shows up again as a
+                // stamping error for that file.
                 try
                 {
                     Directory.CreateDirectory(tmpfolder);
                     Console.WriteLine(tmpfolder);
                 }
-                catch (Exception) { }
+                catch (Exception ex) { WriteMessage(MessageTypes.ERROR, ex.Message, "", ""); }
             }
             return Path.Combine(tmpfolder, filename);
         }

@@ -34,6 +34,9 @@ namespace Enterprise.Tests
                 Assert.Contains(field, text);
             Assert.Equal(new[] { "Person 1 Town 1 note 1", "Person 2 Town 2 note 2" }, text.Split('\n').Where(line => line.StartsWith("Person")).Take(2));
 
+            Programs.Run(work, App, "/Source=in/people.csv", "-Target", "out:1");
+            Assert.True(File.Exists(Path.Combine(work, "out:1", "people.pdf")));
+
             Programs.Run(work, App, "/Source=in", "/SourceType=tree", "/Target=tree");
             Assert.True(File.Exists(Path.Combine(work, "tree", "people.pdf")));
             Assert.True(File.Exists(Path.Combine(work, "tree", "sub", "more.pdf")));

@@ -61,6 +61,8 @@ namespace Enterprise.Tests
 
             Programs.Run(work, App, "/Source=pics.pdf", "/Target=page", "/Prefix=%FileName", "/PageNumber=2");
             Assert.Equal(new[] { "pics_2.jpg" }, Names(Path.Combine(work, "page")));
+            Programs.Run(work, App, "/Source=pics.pdf", "-Target", "page:2", "/Prefix=%FileName", "/PageNumber=2");
+            Assert.Equal(new[] { "pics_2.jpg" }, Names(Path.Combine(work, "page:2")));
 
             Programs.Run(work, App, "/Source=pics.pdf", "/Target=key", "/Prefix=img", "/AddKey");
             Assert.Equal(new[] { "img_1_1.png", "img_2_2.jpg" }, Names(Path.Combine(work, "key")));

@@ -23,6 +23,8 @@ namespace Enterprise.Tests
             Programs.Run(work, App, "/Source=in/report.pdf", "/Target=page", "/PageNumber=2");
             Assert.DoesNotContain("First", File.ReadAllText(Path.Combine(work, "page", "report.txt")));
             Assert.Contains("Second page text", File.ReadAllText(Path.Combine(work, "page", "report.txt")));
+            Programs.Run(work, App, "-Source", "in/report.pdf", "-Target", "page:2");
+            Assert.Contains("Second page text", File.ReadAllText(Path.Combine(work, "page:2", "report.txt")));
 
             Programs.Run(work, App, "/Source=in", "/SourceType=tree", "/Target=tree");
             Assert.Contains("Deep page", File.ReadAllText(Path.Combine(work, "tree", "sub", "deep.txt")));

@@ -18,6 +18,13 @@ namespace Enterprise.Tests
             Assert.Equal(0, run.Code);
             string[] pages = Programs.PageTexts(Path.Combine(work, "out", "in.pdf"));
             Assert.Equal(new[] { "a one", "a two", "b one", "b two", "b three" }, System.Array.ConvertAll(pages, page => page.Split('\n')[0]));
+
+            Programs.Run(work, App, "/Source=in", "-Target", "out:1");
+            Assert.Equal(5, Programs.PageTexts(Path.Combine(work, "out:1", "in.pdf")).Length);
+
+            run = Programs.Run(work, App, "/Source=in/a.pdf", "/SourceType=file", "/Target=file");
+            Assert.Equal(1, run.Code);
+            Assert.Contains("ERROR: Source Type \"file\" is not valid. [:]", run.Output);
         }
 
         [Fact]

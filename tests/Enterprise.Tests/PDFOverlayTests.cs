@@ -39,6 +39,8 @@ namespace Enterprise.Tests
             Assert.Contains("SECOND", pages[1]);
             Assert.DoesNotContain("FIRST", pages[1]);
             Assert.Contains("FIRST", pages[2]);
+            Programs.Run(work, App, "/Source=doc.pdf", "/Overlay=two.pdf", "-Target", "out:1");
+            Assert.Contains("SECOND", Programs.PageTexts(Path.Combine(work, "out:1", "doc.pdf"))[1]);
 
             var run = Programs.Run(work, App, "/Source=doc.pdf", "/Overlay=two.pdf");
             Assert.Equal(0, run.Code);

@@ -51,6 +51,8 @@ namespace Enterprise.Tests
             Assert.Equal(0, run.Code);
             Assert.Contains("Secret text", Programs.PageTexts(Path.Combine(work, "again", "doc.pdf"), "u2")[0]);
             Assert.Equal(0x10, Permissions(Path.Combine(work, "again", "doc.pdf"), "u2"));
+            Programs.Run(work, App, "-Source", Path.Combine("first", "doc.pdf"), "-Target", "again:2", "/FormerPassword=u1", "/UserPassword=u2", "/Permissions=AllowAssembly");
+            Assert.Contains("Secret text", Programs.PageTexts(Path.Combine(work, "again:2", "doc.pdf"), "u2")[0]);
 
             run = Programs.Run(work, App, "/Source=" + first, "/Target=wrong", "/FormerPassword=nope", "/UserPassword=u2", "/Permissions=AllowAssembly");
             Assert.Equal(1, run.Code);

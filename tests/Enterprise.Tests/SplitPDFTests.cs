@@ -85,6 +85,7 @@ namespace Enterprise.Tests
             run = Programs.Run(work, App, "/Operation=PageRange", "/Source=in/doc.pdf", "/Target=out", "/Prefix=part", "/PageRange=1-2,9-12");
             Assert.Equal(1, run.Code);
             Assert.Contains("Halting Job", run.Output);
+            Assert.Contains("ERROR: The page range \"9-12\" is outside pages 1 to 10. [:]", run.Output);
             Assert.False(Directory.Exists(Path.Combine(work, "out")) && Directory.GetFiles(Path.Combine(work, "out")).Length > 0);
         }
     }
