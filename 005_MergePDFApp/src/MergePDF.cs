@@ -146,15 +146,6 @@ namespace MergePDFApp
                 WriteMessage(MessageTypes.FILE_ERROR, "Source Type \"" + SourceType + "\" is not valid.", "", "");
                 Usage();
             }
-
-            if (SourceType != null && SourceType.ToLower() == "file")
-            {
-                if (!File.Exists(Source))
-                {
-                    WriteMessage(MessageTypes.FILE_ERROR, "The source file you provided does not exist.", "", "");
-                    Usage();
-                }
-            }
             else if (!Directory.Exists(Source))
             {
                 WriteMessage(MessageTypes.FILE_ERROR, "The source folder you provided does not exist.", "", "");
