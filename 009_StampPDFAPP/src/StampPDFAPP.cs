@@ -16,25 +16,25 @@ namespace StampPDFAPP
         private static string Source = null;
         private static string SourceType = null;
         private static string Target = null;
-        private static string Output = (null);
+        private static string Output = null;
 
-        private static string FontName = ("Arial");
+        private static string FontName = "Arial";
         private static int FontSize = 20;
         private static int Xaxis = 20;
         private static int Yaxis = 20;
-        private static int PageNumber = (-1);
+        private static int PageNumber = -1;
         private static string Password = null;
-        private static Aquaforest.PDF.PDFStamper stamp = null;
+        private static PDFStamper stamp = null;
 
         private static string StampObject = null;
-        private static int StartNumber = (1);
-        private static int StartPage = (1);
-        private static int BateLength = (6);
+        private static int StartNumber = 1;
+        private static int StartPage = 1;
+        private static int BateLength = 6;
 
         private static string BatePrefix = String.Empty;
         private static string BateSuffix = String.Empty;
 
-        private static int Opacity = (100);
+        private static int Opacity = 100;
         private static Color StampColor = Color.Black;
 
         private static Arguments CommandLine = null;
@@ -196,7 +196,7 @@ namespace StampPDFAPP
                 switch (Operation)
 
                 {
-                    case ("StampPDFText"):
+                    case "StampPDFText":
                         // -1 means every page. Any other value stamps only that page.
                         if (PageNumber != -1)
                         {
@@ -205,19 +205,19 @@ namespace StampPDFAPP
                         else
                             stamp.StampPDFText(StampObject, Xaxis, Yaxis);
                         break;
-                    case ("StampPDFImage"):
+                    case "StampPDFImage":
                         if (PageNumber != -1)
                             stamp.StampPDFImage(StampObject, Xaxis, Yaxis, PageNumber);
                         else
                             stamp.StampPDFImage(StampObject, Xaxis, Yaxis);
                         break;
-                    case ("StampVariable"):
+                    case "StampVariable":
                         if (PageNumber != -1)
                             stamp.StampVariable(StampObject, Xaxis, Yaxis, PageNumber);
                         else
                             stamp.StampVariable(StampObject, Xaxis, Yaxis);
                         break;
-                    case ("StampPageNumberBates"):
+                    case "StampPageNumberBates":
 
                         // Bates and page-number stamps take the same call in both branches, so
                         // PageNumber has no effect on them. StartPage sets where they begin.
@@ -226,13 +226,13 @@ namespace StampPDFAPP
                         else
                             stamp.StampPageNumberBates(BateLength, BateSuffix, BatePrefix, StartNumber, StartPage, Xaxis, Yaxis);
                         break;
-                    case ("StampPageNumber"):
+                    case "StampPageNumber":
                         if (PageNumber != -1)
                             stamp.StampPageNumber(StartNumber, Xaxis, Yaxis, StartPage);
                         else
                             stamp.StampPageNumber(StartNumber, Xaxis, Yaxis, StartPage);
                         break;
-                    case ("StampTextAsString"):
+                    case "StampTextAsString":
                         if (PageNumber != -1)
                             stamp.StampTextAsString(StampObject, Xaxis, Yaxis, PageNumber);
                         else
@@ -315,16 +315,16 @@ namespace StampPDFAPP
         /// <returns></returns>
         private static string GetStringParameter(string ParameterName)
         {
-            string return_ = null;
+            string value = null;
 
 
             try
             {
                 if (ConfigurationManager.AppSettings.Get(ParameterName) != null)
-                    return_ = ConfigurationManager.AppSettings.Get(ParameterName);
+                    value = ConfigurationManager.AppSettings.Get(ParameterName);
                 // The command line wins over the application configuration, because it is read
                 // second and overwrites any configured value.
-                if (CommandLine[ParameterName] != null) return_ = CommandLine[ParameterName];
+                if (CommandLine[ParameterName] != null) value = CommandLine[ParameterName];
             }
             catch (Exception ex)
             {
@@ -333,7 +333,7 @@ namespace StampPDFAPP
                 WriteMessage(MessageTypes.ERROR, ex.Message, "", "");
                 Environment.Exit(1);
             }
-            return return_;
+            return value;
         }
 
         /// <summary>
@@ -341,52 +341,52 @@ namespace StampPDFAPP
         /// </summary>
         private static void GetParameters()
         {
-            string temp_ = "";
+            string value = "";
 
-            temp_ = GetStringParameter("Operation");
-            if (temp_ != null)
+            value = GetStringParameter("Operation");
+            if (value != null)
             {
-                Operation = temp_;
+                Operation = value;
             }
-            temp_ = GetStringParameter("Source");
-            if (temp_ != null)
+            value = GetStringParameter("Source");
+            if (value != null)
             {
-                Source = temp_;
+                Source = value;
             }
-            temp_ = GetStringParameter("SourceType");
-            if (temp_ != null)
+            value = GetStringParameter("SourceType");
+            if (value != null)
             {
-                SourceType = temp_;
+                SourceType = value;
             }
-            temp_ = GetStringParameter("Target");
-            if (temp_ != null)
+            value = GetStringParameter("Target");
+            if (value != null)
             {
-                Target = temp_;
+                Target = value;
             }
             // When no Output is given it defaults to "%filename.pdf", which keeps each source
             // file's name.
-            temp_ = GetStringParameter("Output");
-            if (temp_ != null)
+            value = GetStringParameter("Output");
+            if (value != null)
             {
-                Output = temp_;
+                Output = value;
             }
             else
             {
                 Output = "%filename.pdf";
             }
-            temp_ = GetStringParameter("FontName");
-            if (temp_ != null)
+            value = GetStringParameter("FontName");
+            if (value != null)
             {
-                FontName = temp_;
+                FontName = value;
             }
 
-            temp_ = GetStringParameter("FontSize");
+            value = GetStringParameter("FontSize");
 
             try
             {
-                if (temp_ != null)
+                if (value != null)
                 {
-                    FontSize = Int32.Parse(temp_);
+                    FontSize = Int32.Parse(value);
                 }
             }
             catch (Exception)
@@ -395,12 +395,12 @@ namespace StampPDFAPP
 
                 Usage();
             }
-            temp_ = GetStringParameter("Xaxis");
+            value = GetStringParameter("Xaxis");
             try
             {
-                if (temp_ != null)
+                if (value != null)
                 {
-                    Xaxis = Int32.Parse(temp_);
+                    Xaxis = Int32.Parse(value);
                 }
             }
             catch (Exception)
@@ -408,12 +408,12 @@ namespace StampPDFAPP
                 Console.WriteLine("Xaxis is a wrong format");
                 Usage();
             }
-            temp_ = GetStringParameter("Yaxis");
+            value = GetStringParameter("Yaxis");
             try
             {
-                if (temp_ != null)
+                if (value != null)
                 {
-                    Yaxis = Int32.Parse(temp_);
+                    Yaxis = Int32.Parse(value);
                 }
             }
             catch (Exception)
@@ -421,12 +421,12 @@ namespace StampPDFAPP
                 Console.WriteLine("Yaxis is a wrong format");
                 Usage();
             }
-            temp_ = GetStringParameter("PageNumber");
+            value = GetStringParameter("PageNumber");
             try
             {
-                if (temp_ != null)
+                if (value != null)
                 {
-                    PageNumber = Int32.Parse(temp_);
+                    PageNumber = Int32.Parse(value);
                 }
             }
             catch (Exception)
@@ -434,28 +434,28 @@ namespace StampPDFAPP
                 Console.WriteLine("PageNumber is a wrong format");
                 Usage();
             }
-            temp_ = GetStringParameter("StampObject");
-            if (temp_ != null)
+            value = GetStringParameter("StampObject");
+            if (value != null)
             {
-                StampObject = temp_;
+                StampObject = value;
             }
-            temp_ = GetStringParameter("BatePrefix");
-            if (temp_ != null)
+            value = GetStringParameter("BatePrefix");
+            if (value != null)
             {
-                BatePrefix = temp_;
+                BatePrefix = value;
             }
-            temp_ = GetStringParameter("BateSuffix");
-            if (temp_ != null)
+            value = GetStringParameter("BateSuffix");
+            if (value != null)
             {
-                BateSuffix = temp_;
+                BateSuffix = value;
             }
 
-            temp_ = GetStringParameter("StartNumber");
+            value = GetStringParameter("StartNumber");
             try
             {
-                if (temp_ != null)
+                if (value != null)
                 {
-                    StartNumber = Int32.Parse(temp_);
+                    StartNumber = Int32.Parse(value);
                 }
             }
             catch (Exception)
@@ -463,12 +463,12 @@ namespace StampPDFAPP
                 Console.WriteLine("StartNumber is a wrong format");
                 Usage();
             }
-            temp_ = GetStringParameter("StartPage");
+            value = GetStringParameter("StartPage");
             try
             {
-                if (temp_ != null)
+                if (value != null)
                 {
-                    StartPage = Int32.Parse(temp_);
+                    StartPage = Int32.Parse(value);
                 }
             }
             catch (Exception)
@@ -476,12 +476,12 @@ namespace StampPDFAPP
                 Console.WriteLine("StartPage is a wrong format");
                 Usage();
             }
-            temp_ = GetStringParameter("BateLength");
+            value = GetStringParameter("BateLength");
             try
             {
-                if (temp_ != null)
+                if (value != null)
                 {
-                    BateLength = Int32.Parse(temp_);
+                    BateLength = Int32.Parse(value);
                 }
             }
             catch (Exception)
@@ -497,31 +497,31 @@ namespace StampPDFAPP
 
 
 
-            temp_ = GetStringParameter("Password");
-            if (temp_ != null)
+            value = GetStringParameter("Password");
+            if (value != null)
             {
-                Password = temp_;
+                Password = value;
             }
-            temp_ = GetStringParameter("Opacity");
+            value = GetStringParameter("Opacity");
             // Unlike the other numbers, a bad Opacity is not caught here. It reaches the catch in
             // Main, which prints the error and the usage text.
-            if (temp_ != null)
+            if (value != null)
             {
-                Opacity = Int32.Parse(temp_);
+                Opacity = Int32.Parse(value);
             }
-            temp_ = GetStringParameter("StampColor");
-            if (temp_ != null)
+            value = GetStringParameter("StampColor");
+            if (value != null)
             {
                 // Color.FromName does not throw on an unknown name. It returns a colour with zero
                 // components, which draws as transparent black.
-                StampColor = Color.FromName(temp_);
+                StampColor = Color.FromName(value);
             }
-            temp_ = GetStringParameter("OnErrorContinue");
-            if (temp_ != null)
+            value = GetStringParameter("OnErrorContinue");
+            if (value != null)
             {
                 // Only "false", in any case, turns the option off. Every other value, an empty one
                 // included, turns it on.
-                if (temp_.ToLower() == "false") OnErrorContinue = false;
+                if (value.ToLower() == "false") OnErrorContinue = false;
                 else OnErrorContinue = true;
             }
 
@@ -562,7 +562,7 @@ namespace StampPDFAPP
             // Strips the Source folder plus one separator from the file path, so for a folder or
             // tree run the file's subfolder layout under Source is rebuilt under Target. With
             // Source "C:\in" and file "C:\in\a\x.pdf" this yields Target\a\x.pdf.
-            string combinedpath = System.IO.Path.Combine(tempTarget, filepath.Replace(Source + Path.DirectorySeparatorChar, ""));
+            string combinedpath = Path.Combine(tempTarget, filepath.Replace(Source + Path.DirectorySeparatorChar, ""));
             // In file mode the file path equals Source, so nothing would be stripped; the output
             // folder is then Target itself.
             if (Source == filepath) combinedpath = tempTarget;
