@@ -25,7 +25,7 @@ namespace ImageToPdf
         static string Target = null;
         static string Output = null;
         static Arguments CommandLine = null;
-        static ImageToPDFConverter image;
+        static ImageToPDFConverter Converter;
 
         static bool OnErrorContinue = false;
 
@@ -150,18 +150,18 @@ namespace ImageToPdf
             try
             {
                 // A new converter is built for each item, so no state carries between files.
-                image = new ImageToPDFConverter(source, target);
+                Converter = new ImageToPDFConverter(source, target);
                 // Only the two listed operations do anything; ValidateCommand has already rejected
                 // others.
                 switch (Operation)
                 {
                     case "ConvertImageToPDF":
                         Console.WriteLine("Converting : " + Path.GetFullPath(source) + " to a pdf file." + target);
-                        image.ConvertImageToPDF();
+                        Converter.ConvertImageToPDF();
                         break;
                     case "MergeFolderOfImagesToPDF":
                         Console.WriteLine("Merging folder Of Images : " + Path.GetFullPath(source) + " to a pdf file." + target);
-                        image.MergeFolderOfImagesToPDF();
+                        Converter.MergeFolderOfImagesToPDF();
                         break;
                 }
             }

@@ -85,12 +85,12 @@ namespace MergePDFApp
                 {
                     // The subfolder list, at every depth, is taken before any merge runs, so
                     // folders created by the merges are not in it.
-                    string[] fileNames = Directory.GetDirectories(Source, "*.*", SearchOption.AllDirectories);
+                    string[] folderNames = Directory.GetDirectories(Source, "*.*", SearchOption.AllDirectories);
                     // The source folder is merged first, then each subfolder into its own file.
                     RunCommand(Source, GetTargetFileName(Source));
-                    foreach (string filepath in fileNames)
+                    foreach (string folderPath in folderNames)
                     {
-                        RunCommand(filepath, GetTargetFileName(filepath));
+                        RunCommand(folderPath, GetTargetFileName(folderPath));
                     }
                 }
             }
@@ -102,13 +102,13 @@ namespace MergePDFApp
             try
             {
                 Console.WriteLine("Merging : " + Path.GetFullPath(source));
-                PDFMerger PDF = new PDFMerger();
+                PDFMerger merger = new PDFMerger();
 
                 // Tree mode writes into mirrored subfolders that may not exist yet.
                 if (!Directory.Exists(Path.GetDirectoryName(target)))
                     Directory.CreateDirectory(Path.GetDirectoryName(target));
 
-                PDF.MergeFolderOfPDFs(source, target, false);
+                merger.MergeFolderOfPDFs(source, target, false);
                 
             }
             catch (Exception ex)
