@@ -48,7 +48,7 @@ namespace ExtractImages
                 PDFToolkit.LicenseKey = GetLicenseKey();
                 ProcessSource();
             }
-            catch (System.IndexOutOfRangeException)
+            catch (IndexOutOfRangeException)
             {
                 WriteMessage(MessageTypes.ERROR, "Provide valid arguements.", "", "");
                 Usage();
@@ -230,8 +230,8 @@ namespace ExtractImages
 
             try
             {
-                if (System.Configuration.ConfigurationManager.AppSettings.Get(ParameterName) != null)
-                    Param = System.Configuration.ConfigurationManager.AppSettings.Get(ParameterName);
+                if (ConfigurationManager.AppSettings.Get(ParameterName) != null)
+                    Param = ConfigurationManager.AppSettings.Get(ParameterName);
                 if (CommandLine[ParameterName] != null)
                     Param = CommandLine[ParameterName];
             }

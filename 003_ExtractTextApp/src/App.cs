@@ -165,8 +165,8 @@ namespace ExtractTextApp
             string value = null;
             try
             {
-                if (System.Configuration.ConfigurationManager.AppSettings.Get(ParameterName) != null)
-                    value = System.Configuration.ConfigurationManager.AppSettings.Get(ParameterName);
+                if (ConfigurationManager.AppSettings.Get(ParameterName) != null)
+                    value = ConfigurationManager.AppSettings.Get(ParameterName);
 
                 // The command line value overrides the config file value.
                 if (CommandLine[ParameterName] != null)

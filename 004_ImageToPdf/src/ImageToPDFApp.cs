@@ -243,8 +243,8 @@ namespace ImageToPdf
             string val = null;
             try
             {
-                if (System.Configuration.ConfigurationManager.AppSettings.Get(ParameterName) != null)
-                    val = System.Configuration.ConfigurationManager.AppSettings.Get(ParameterName);
+                if (ConfigurationManager.AppSettings.Get(ParameterName) != null)
+                    val = ConfigurationManager.AppSettings.Get(ParameterName);
 
                 // A command-line value overrides the configuration value of the same name.
                 if (CommandLine[ParameterName] != null) 

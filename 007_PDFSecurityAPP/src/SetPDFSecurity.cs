@@ -108,7 +108,7 @@ namespace PDFSecurityAPP
                 {
                     if (Directory.Exists(Source))
                     {
-                        foreach (String filepath in System.IO.Directory.GetFiles(Source, "*.pdf", SearchOption.TopDirectoryOnly))
+                        foreach (String filepath in Directory.GetFiles(Source, "*.pdf", SearchOption.TopDirectoryOnly))
                         {
 
                             // With no Target each file is secured over its own path.
@@ -204,7 +204,7 @@ namespace PDFSecurityAPP
                      "",
                      "");
 
-                    System.Environment.Exit(1);
+                    Environment.Exit(1);
 
 
 
@@ -513,7 +513,7 @@ namespace PDFSecurityAPP
 
             // Strips the Source prefix: Source "C:\in", file "C:\in\sub\a.pdf", Target "D:\out"
             // gives "D:\out\sub\a.pdf".
-            string FullPath = System.IO.Path.Combine(TargetDirectory, filepath.Replace(Source + Path.DirectorySeparatorChar, ""));
+            string FullPath = Path.Combine(TargetDirectory, filepath.Replace(Source + Path.DirectorySeparatorChar, ""));
 
             // In single-file mode nothing is relative to Source, so the file goes straight into
             // Target.
@@ -612,7 +612,7 @@ namespace PDFSecurityAPP
 
             // Every call to Usage ends the process with exit code 1, so code after a Usage call
             // only runs when it was not reached.
-            System.Environment.Exit(1);
+            Environment.Exit(1);
 
 
         }

@@ -41,7 +41,7 @@ namespace SplitPDFApp
 
         static void Main(string[] args)
         {
-            System.Console.WriteLine("SplitPDF.exe (C) Sample Vendor Ltd 2013");
+            Console.WriteLine("SplitPDF.exe (C) Sample Vendor Ltd 2013");
 
             try
             {
@@ -56,7 +56,7 @@ namespace SplitPDFApp
                 PDFToolkit.LicenseKey = GetLicenseKey();
                 ProcessSource();
             }
-            catch (System.IndexOutOfRangeException)
+            catch (IndexOutOfRangeException)
             {
                 WriteMessage(MessageTypes.ERROR, "Provide valid arguements.", "", "");
                 Usage();
@@ -110,7 +110,7 @@ namespace SplitPDFApp
 
         private static void RunCommand(String source, String target)
         {
-            System.Console.WriteLine("Splitting : " + Path.GetFullPath(source));
+            Console.WriteLine("Splitting : " + Path.GetFullPath(source));
             PDFDocument pdfDocument = null;
             try
             {
@@ -313,7 +313,7 @@ namespace SplitPDFApp
             }
             catch (Exception)
             {
-                System.Console.WriteLine("SplitNumber is a wrong format");
+                Console.WriteLine("SplitNumber is a wrong format");
                 Usage();
             }
 
@@ -328,7 +328,7 @@ namespace SplitPDFApp
             }
             catch (Exception)
             {
-                System.Console.WriteLine("StartPage is a wrong format");
+                Console.WriteLine("StartPage is a wrong format");
                 Usage();
             }
 
@@ -343,7 +343,7 @@ namespace SplitPDFApp
             }
             catch (Exception)
             {
-                System.Console.WriteLine("EndPage is a wrong format");
+                Console.WriteLine("EndPage is a wrong format");
                 Usage();
             }
 
@@ -370,7 +370,7 @@ namespace SplitPDFApp
             }
             catch (Exception)
             {
-                System.Console.WriteLine("RepeatRange is a wrong format");
+                Console.WriteLine("RepeatRange is a wrong format");
                 Usage();
             }
 
@@ -395,7 +395,7 @@ namespace SplitPDFApp
             }
             else
             {
-                System.Console.WriteLine("Target Directory cant be a filename.");
+                Console.WriteLine("Target Directory cant be a filename.");
                 Usage();
             }
 
@@ -440,7 +440,7 @@ namespace SplitPDFApp
                 try
                 {
                     Directory.CreateDirectory(createDir);
-                    System.Console.WriteLine(createDir);
+                    Console.WriteLine(createDir);
                 }
                 catch (Exception ex)
                 {
@@ -468,10 +468,10 @@ namespace SplitPDFApp
             {
                 if (MessageType == MessageTypes.FILE_ERROR)
                 {
-                    System.Console.WriteLine("{0}{3}: {1}{2} [{4}:{5}]", "ERROR", MessageText, MessageObject, MessageID, "", "");
+                    Console.WriteLine("{0}{3}: {1}{2} [{4}:{5}]", "ERROR", MessageText, MessageObject, MessageID, "", "");
                 }
                 else
-                    System.Console.WriteLine("{0}{3}: {1}{2} [{4}:{5}]", MessageType, MessageText, MessageObject, MessageID, "", "");
+                    Console.WriteLine("{0}{3}: {1}{2} [{4}:{5}]", MessageType, MessageText, MessageObject, MessageID, "", "");
             }
         }
 
@@ -499,10 +499,10 @@ namespace SplitPDFApp
 
             foreach (String item in UsageList)
             {
-                System.Console.WriteLine(item);
+                Console.WriteLine(item);
             }
 
-            System.Environment.Exit(1);
+            Environment.Exit(1);
         }
     }
 }
